@@ -1,0 +1,11 @@
+using System.Windows.Forms;
+
+namespace SmsVoter
+{
+    public class MyColumnStyle : DataGridColumnStyle
+    {
+        public MyColumnStyle()
+        {
+        }
+    }    
+}
