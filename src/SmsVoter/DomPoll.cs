@@ -16,6 +16,14 @@ namespace SmsVoter
             LoadPollConfig();
         }
 
+        /// <summary>
+        /// Entries of PollSettings' validation rule list: Custom, the blank first one, stands for a custom rule
+        /// </summary>
+        internal enum ValidationRuleIndex
+        {
+            Custom = 0
+        }
+
         // ---------------------- Private Vars ---------------------- //
 
         private Poll[] PollInfo = new Poll[10];

@@ -63,7 +63,7 @@ namespace SmsVoter
 				}
 				if (i == cmbValidationRule.Items.Count)
 				{
-					this.cmbValidationRule.SelectedIndex = (int) SmsPolls.ValidationRuleIndex.Custom;
+					this.cmbValidationRule.SelectedIndex = (int) DomPoll.ValidationRuleIndex.Custom;
 					this.txtValidationRule.Text = FrmMain.PollConfig.GetValidationRule(pollId);
 				}
 				else
@@ -125,7 +125,7 @@ namespace SmsVoter
 				return false;
 			}
 
-			if (this.cmbValidationRule.SelectedIndex == (int) SmsPolls.ValidationRuleIndex.Custom && 
+			if (this.cmbValidationRule.SelectedIndex == (int) DomPoll.ValidationRuleIndex.Custom && 
 				this.txtValidationRule.Text == string.Empty)
 			{
 				MessageBox.Show("Validation rule must be selected or a custom validator must be entered");
