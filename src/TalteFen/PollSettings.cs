@@ -332,6 +332,7 @@ namespace SmsVoter
 			// 
 			this.cmbValidationRule.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left) 
 				| System.Windows.Forms.AnchorStyles.Right));
+			this.cmbValidationRule.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
 			this.cmbValidationRule.Items.Add("");
 			this.cmbValidationRule.Items.Add("1-9");
 			this.cmbValidationRule.Items.Add("1-5");

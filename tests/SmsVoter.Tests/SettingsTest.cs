@@ -54,6 +54,7 @@ namespace SmsVoter.Tests
             {
                 Assert.Equal("Poll Name", Field<TextBox>(dialog, "txtDescription").Text);
                 Assert.Equal("1-9", Field<ComboBox>(dialog, "cmbValidationRule").SelectedItem);
+                Assert.Equal(ComboBoxStyle.DropDownList, Field<ComboBox>(dialog, "cmbValidationRule").DropDownStyle);
                 Field<TextBox>(dialog, "txtDescription").Text = "Best song";
                 Field<CheckBox>(dialog, "chkAnonymous").Checked = false;
                 Field<CheckBox>(dialog, "chkLastVoteWins").Checked = false;
