@@ -69,6 +69,7 @@ namespace SmsVoter
 				lvResults.Items.Add(lviResult[x]);
 				x++;
 			}
+			ddr.Dispose();
 
 			if (x > 0)
 			{
@@ -158,7 +159,7 @@ namespace SmsVoter
 
 		private void lvResults_KeyPress(object sender, System.Windows.Forms.KeyPressEventArgs e)
 		{
-			if (e.KeyChar == (char) Keys.Return)
+			if (e.KeyChar == (char) Keys.Return && menuItemPrizeDraw.Enabled)
 			{
 				DoPrizeDraw();
 			}

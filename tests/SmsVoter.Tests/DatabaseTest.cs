@@ -42,6 +42,8 @@ namespace SmsVoter.Tests
                 ListView scores = Field<ListView>(results, "lvResults");
                 Assert.Equal(new[] { "B", "2", "A", "1" }, new[] { scores.Items[0].Text, scores.Items[0].SubItems[1].Text, scores.Items[1].Text, scores.Items[1].SubItems[1].Text });
                 Assert.False(Field<MenuItem>(results, "menuItemPrizeDraw").Enabled);
+                Press(scores, '\r');
+                Assert.Empty(Shown);   // no prize draw by Return either, as the poll is anonymous
                 Vote(1, 'C', "+444");
                 Click(results, "menuItem1");
                 Assert.Equal(3, scores.Items.Count);

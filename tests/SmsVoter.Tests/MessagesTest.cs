@@ -130,11 +130,5 @@ namespace SmsVoter.Tests
             Assert.Equal(new[] { "Closed", "1C" }, new[] { polls.VoteStatus(1), polls.VoteStatus(2) });
             Assert.Equal("CLA", polls.GetPollStats(2));
         }
-
-        private static void Press(Control control, char key)
-        {
-            typeof(Control).GetMethod("OnKeyPress", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
-                .Invoke(control, new object[] { new KeyPressEventArgs(key) });
-        }
     }
 }

@@ -126,6 +126,12 @@ namespace SmsVoter.Tests
             }
         }
 
+        protected static void Press(Control control, char key)
+        {
+            typeof(Control).GetMethod("OnKeyPress", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(control, new object[] { new KeyPressEventArgs(key) });
+        }
+
         private int clicking;   // how many Clicks are under way, one inside another's dialog
 
         /// <summary>
