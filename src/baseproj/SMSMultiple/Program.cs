@@ -20,7 +20,7 @@ namespace SmsVoter
             }
             catch (Exception ex)
             {
-                using (StreamWriter writer = new StreamWriter("\\trace.txt"))
+                using (StreamWriter writer = new StreamWriter("\\trace.txt", true))
                 {
                     writer.WriteLine("-------------------");
                     writer.Write("The date is: ");
