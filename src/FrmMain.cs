@@ -851,6 +851,7 @@ namespace SmsVoter {
             GloveboxLib.Platform.Cursor = true;
             records = DBHelper.ExportDataByPollID(selectedItem);
             GloveboxLib.Platform.Cursor = false;
+            if (records < 0) return;
             MessageBox.Show(string.Format("{0} data records exported to {1}ExportPoll{2}.csv", records.ToString(), 
                 SystemConfig.MyDocumentsPath, selectedItem.ToString()));
         }
@@ -939,6 +940,7 @@ namespace SmsVoter {
             GloveboxLib.Platform.Cursor = true;
             records = DBHelper.ExportAllDataToCSV();
             GloveboxLib.Platform.Cursor = false;
+            if (records < 0) return;
             MessageBox.Show(string.Format("{0} data records exported to {1}ExportPollAll.csv", records.ToString(), 
                 SystemConfig.MyDocumentsPath));
         }

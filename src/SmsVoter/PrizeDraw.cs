@@ -79,6 +79,7 @@ namespace SmsVoter
             } while (counter >0);                                         // When counter has reached zero, the winning row has been read
             win.WinningNumber = rdr.GetString(0);         // Get the phone number and score from the winning record
             win.WinningScore = rdr.GetString(1);
+            rdr.Dispose();
         }
     }
     

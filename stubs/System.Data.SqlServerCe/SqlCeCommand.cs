@@ -6,7 +6,7 @@ using Mono.Data.Sqlite;
 
 namespace System.Data.SqlServerCe
 {
-    public class SqlCeCommand
+    public class SqlCeCommand : IDisposable
     {
         private readonly SqlCeConnection connection;
         private readonly SqlCeParameterCollection parameters = new SqlCeParameterCollection();
@@ -56,6 +56,13 @@ namespace System.Data.SqlServerCe
         public SqlCeDataReader ExecuteReader()
         {
             return new SqlCeDataReader(Run());
+        }
+
+        /// <summary>
+        /// Nothing to release: each run's SQLite statement is disposed when it ends.
+        /// </summary>
+        public void Dispose()
+        {
         }
 
         private List<object[]> Run()

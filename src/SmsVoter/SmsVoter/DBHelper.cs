@@ -77,7 +77,10 @@ namespace SmsVoter
             {
                 InitTotalVotesByPoll();
             }
-            catch { }
+            catch (Exception e)
+            {
+                MessageBox.Show(e.Message);
+            }
 
             FrmMain.MainForm.EnableOptionsMenu();
             FrmMain.DBOpened = true;
@@ -222,52 +225,41 @@ namespace SmsVoter
 
         internal static int GetVoteCountByPoll(int pollId)
         {
-            try
-            {
-                SqlCeCommand mySQLCeCommand = conn.CreateCommand();
-                mySQLCeCommand.CommandText = "SELECT count(*) FROM PollVotes Where PollID = @PollID";
-                mySQLCeCommand.Parameters.Add("@PollID", SqlDbType.TinyInt).Value = pollId;
-                object o = mySQLCeCommand.ExecuteScalar();
-                if (o == null)
-                    return 0;
-                return (int)o;
-            }
-            catch
-            {
+            SqlCeCommand mySQLCeCommand = conn.CreateCommand();
+            mySQLCeCommand.CommandText = "SELECT count(*) FROM PollVotes Where PollID = @PollID";
+            mySQLCeCommand.Parameters.Add("@PollID", SqlDbType.TinyInt).Value = pollId;
+            object o = mySQLCeCommand.ExecuteScalar();
+            if (o == null)
                 return 0;
-            }
+            return (int)o;
         }
 
         internal static int GetVoteCountByPollScore(int pollId, string score)
         {
-            try
-            {
-                SqlCeCommand mySQLCeCommand = conn.CreateCommand();
-                mySQLCeCommand.CommandText = "select count(*) from pollvotes where pollid = @PollID and score = @Score";
-                mySQLCeCommand.Parameters.Add("@PollID", SqlDbType.TinyInt).Value = pollId;
-                mySQLCeCommand.Parameters.Add("@Score", SqlDbType.NChar, 1).Value = score;
-                object o = mySQLCeCommand.ExecuteScalar();
-                if (o == null)
-                    return 0;
-                return (int)o;
-            }
-            catch
-            {
+            SqlCeCommand mySQLCeCommand = conn.CreateCommand();
+            mySQLCeCommand.CommandText = "select count(*) from pollvotes where pollid = @PollID and score = @Score";
+            mySQLCeCommand.Parameters.Add("@PollID", SqlDbType.TinyInt).Value = pollId;
+            mySQLCeCommand.Parameters.Add("@Score", SqlDbType.NChar, 1).Value = score;
+            object o = mySQLCeCommand.ExecuteScalar();
+            if (o == null)
                 return 0;
-            }
+            return (int)o;
         }
 
         internal static void InitTotalVotesByPoll()
         {
-            SqlCeCommand mySQLCeCommand = conn.CreateCommand();
-            mySQLCeCommand.CommandText = "SELECT PollID, COUNT(*) AS Total FROM PollVotes GROUP BY PollID";
-            SqlCeDataReader reader = mySQLCeCommand.ExecuteReader();
-
-            while (reader.Read())
+            using (SqlCeCommand mySQLCeCommand = conn.CreateCommand())
             {
-                int pollID = reader.GetByte(0);
-                FrmMain.PollConfig.InitVoteCount(pollID, reader.GetInt32(1));
-                FrmMain.MainForm.InitPollCount(pollID);
+                mySQLCeCommand.CommandText = "SELECT PollID, COUNT(*) AS Total FROM PollVotes GROUP BY PollID";
+                using (SqlCeDataReader reader = mySQLCeCommand.ExecuteReader())
+                {
+                    while (reader.Read())
+                    {
+                        int pollID = reader.GetByte(0);
+                        FrmMain.PollConfig.InitVoteCount(pollID, reader.GetInt32(1));
+                        FrmMain.MainForm.InitPollCount(pollID);
+                    }
+                }
             }
         }
 
@@ -391,9 +383,10 @@ namespace SmsVoter
                     }
                 }
             }
-            catch
+            catch (Exception e)
             {
-                MessageBox.Show("Error Exporting data.  Check enough free space!!");
+                MessageBox.Show("Error Exporting data.  " + e.Message);
+                Count = -1;
             }
 
 
