@@ -12,7 +12,7 @@ namespace SmsVoter
 		private System.ComponentModel.IContainer components;
 		private System.Windows.Forms.MainMenu mainMenu1;
 		private System.Windows.Forms.MenuItem menuItem1;
-		private System.Windows.Forms.MenuItem menuItemAutoRefresh;
+		private System.Windows.Forms.MenuItem menuItemOptions;
 		private System.Windows.Forms.Timer RefreshData;
 		private System.Windows.Forms.MenuItem menuAutoRefresh;
 		private System.Windows.Forms.MenuItem menuItem2;
@@ -179,7 +179,7 @@ namespace SmsVoter
 		{
             this.mainMenu1 = new System.Windows.Forms.MainMenu();
             this.menuItem1 = new System.Windows.Forms.MenuItem();
-            this.menuItemAutoRefresh = new System.Windows.Forms.MenuItem();
+            this.menuItemOptions = new System.Windows.Forms.MenuItem();
             this.menuAutoRefresh = new System.Windows.Forms.MenuItem();
             this.menuItemPrizeDraw = new System.Windows.Forms.MenuItem();
             this.menuItem2 = new System.Windows.Forms.MenuItem();
@@ -192,19 +192,19 @@ namespace SmsVoter
             // mainMenu1
             // 
             this.mainMenu1.MenuItems.Add(this.menuItem1);
-            this.mainMenu1.MenuItems.Add(this.menuItemAutoRefresh);
+            this.mainMenu1.MenuItems.Add(this.menuItemOptions);
             // 
             // menuItem1
             // 
             this.menuItem1.Text = "Refresh";
             this.menuItem1.Click += new System.EventHandler(this.menuItem1_Click);
             // 
-            // menuItemAutoRefresh
+            // menuItemOptions
             // 
-            this.menuItemAutoRefresh.MenuItems.Add(this.menuAutoRefresh);
-            this.menuItemAutoRefresh.MenuItems.Add(this.menuItemPrizeDraw);
-            this.menuItemAutoRefresh.MenuItems.Add(this.menuItem2);
-            this.menuItemAutoRefresh.Text = "Options";
+            this.menuItemOptions.MenuItems.Add(this.menuAutoRefresh);
+            this.menuItemOptions.MenuItems.Add(this.menuItemPrizeDraw);
+            this.menuItemOptions.MenuItems.Add(this.menuItem2);
+            this.menuItemOptions.Text = "Options";
             // 
             // menuAutoRefresh
             // 
