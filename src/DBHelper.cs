@@ -153,13 +153,13 @@ namespace SmsVoter
             {
                 case Poll.RecordMode.firstVoteWins:
                     {  // record only if no existing vote
-                        if (!ExistingVote((int)pollId))
+                        if (!ExistingVote(pollId))
                             InsertPollRecord(pollId, CID, score, thisPoll.anonymous, ref timeSent, smsMessage);
                         break;
                     }
                 case Poll.RecordMode.lastVoteWins:
                     {  // record new or updated records
-                        if (!ExistingVote((int)pollId))
+                        if (!ExistingVote(pollId))
                             InsertPollRecord(pollId, CID, score, thisPoll.anonymous, ref timeSent, smsMessage);
                         else
                             UpdatePollRecord(pollId, score, ref timeSent, smsMessage);

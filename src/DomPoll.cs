@@ -400,7 +400,7 @@ namespace SmsVoter
             }
             else
             {
-                return (int)PollInfo[pollId].recordMode == (int)Poll.RecordMode.firstVoteWins ? true : false;
+                return PollInfo[pollId].recordMode == Poll.RecordMode.firstVoteWins ? true : false;
             }
         }        
         internal void SetFirstVoteWins(int pollId, bool value)

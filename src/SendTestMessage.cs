@@ -54,7 +54,7 @@ namespace SmsVoter
                 }
                 int endTime = Environment.TickCount;
                 double elapsedSecs = ((double)(endTime - startTime)) / 1000;
-                double recordSpeed = (double)votes / elapsedSecs;
+                double recordSpeed = votes / elapsedSecs;
                 Platform.Cursor = false;
                 MessageBox.Show(String.Format("Performance Summary:\n\nTime: {0}(Secs)\nMessages written: {1}\nMsgs written/Sec: {2}",
                     elapsedSecs.ToString(), votes.ToString(), recordSpeed.ToString ("n2")));

@@ -50,7 +50,7 @@ namespace System.Data.SqlServerCe
                 return null;
             }
             object value = rows[0][0];
-            return value is long ? (object)Convert.ToInt32(value) : value;
+            return value is long ? Convert.ToInt32(value) : value;
         }
 
         public SqlCeDataReader ExecuteReader()
