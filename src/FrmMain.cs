@@ -917,7 +917,7 @@ namespace SmsVoter {
             try {
                 if (!ItemSelected()) return;
                 int pollId = lvPolls.SelectedIndices[0];
-                PrizeDraw pd = new PrizeDraw(FrmMain.PollConfig, pollId, null, randomDraw);
+                new PrizeDraw(FrmMain.PollConfig, pollId, null, randomDraw);
             } catch (Exception ex) {
                 MessageBox.Show(ex.Message);
             }
@@ -946,12 +946,11 @@ namespace SmsVoter {
         }
 
         private void menuItem9_Click(object sender, EventArgs e) {
-            string ss = "Version 2.1 April 2007\n" +
+            MessageBox.Show("Version 2.1 April 2007\n" +
                  "Fixed Excel Exporter\n" +
                  "Added Export All\n\n" +
                  "Version 2.0 Feb 2007\n" +
-                 "Main Release";
-            MessageBox.Show(ss, "Change Log", MessageBoxButtons.OK, MessageBoxIcon.None, MessageBoxDefaultButton.Button1);
+                 "Main Release", "Change Log", MessageBoxButtons.OK, MessageBoxIcon.None, MessageBoxDefaultButton.Button1);
         }
 
         private enum ViewMode : int {

@@ -144,7 +144,7 @@ namespace SmsVoter
 					return;
 
 				string vote = lviResult[lvResults.SelectedIndices[0]].Text;
-				PrizeDraw pd = new PrizeDraw(FrmMain.PollConfig, pollId, vote, randomDraw);
+				new PrizeDraw(FrmMain.PollConfig, pollId, vote, randomDraw);
 			}
 			catch (Exception e)
 			{

@@ -145,7 +145,7 @@ namespace SmsVoter
 			txtValidationRule.Text = sValidationRule;
 			try
 			{
-				Regex test = new Regex(sVoteTest);
+				new Regex(sVoteTest);
 			}
 			catch 
 			{
